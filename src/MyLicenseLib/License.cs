@@ -41,14 +41,14 @@ namespace MyLicenseLib
         public static bool ValidateKey(string licenseKey, string secret)
         {
             // Anahtar "licenseJson|signature" formatında
-            var parts = licenseKey.Split('|');
-            // Exactly one '|' is allowed. If Owner or ProductName contains '|', the key splits
-            // into more than two parts and is rejected, even when it was generated correctly.
-            if (parts.Length != 2)
+            // The Base64 signature never holds '|', so it is taken after the last '|' and the JSON
+            // before it. An Owner or ProductName may then contain '|'.
+            int separatorIndex = licenseKey.LastIndexOf('|');
+            if (separatorIndex < 0)
                 return false;
 
-            var licenseData = parts[0];
-            var signature = parts[1];
+            var licenseData = licenseKey.Substring(0, separatorIndex);
+            var signature = licenseKey.Substring(separatorIndex + 1);
 
             // Gelen anahtarın doğruluğunu kontrol ediyoruz
             using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(secret)))

@@ -35,8 +35,7 @@ namespace SOLDANO
     public static class BackupStateManager
     {
         /// <summary>
-        /// Per-user AppData location. This method does not create the folder, so if it is missing
-        /// the write fails and is only logged.
+        /// Per-user AppData location. SaveState creates the folder when it is missing.
         /// </summary>
         private static string stateFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Zenvatro Backup", "backup_state.json");
         /// <summary>
@@ -55,6 +54,7 @@ namespace SOLDANO
             {
                 lock (_lock)
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(stateFilePath));
                     string json = JsonConvert.SerializeObject(state, Formatting.Indented);
                     File.WriteAllText(stateFilePath, json);
                 }

@@ -58,7 +58,7 @@ namespace SOLDANO
                     mail.BodyEncoding = Encoding.UTF8;
                     mail.SubjectEncoding = Encoding.UTF8;
 
-                    using (SmtpClient smtp = new SmtpClient(SmtpHost, SmtpPort))
+                    using (SmtpClient smtp = new SmtpClient(Properties.Settings.Default.SmtpHost, SmtpPort))
                     {
                         smtp.Credentials = new NetworkCredential(SenderEmail, SenderPassword);
                         smtp.EnableSsl = EnableSsl;
@@ -90,9 +90,10 @@ namespace SOLDANO
         /// </summary>
         public static async Task SendSuccessEmailAsync(string dbListHtml, string fileListHtml, DateTime startTime, DateTime endTime, string uploadStatus)
         {
-            // "hh" shows only the hours component (0–23), and the days are dropped. For example, a
-            // run of 1 day 2 h 5 min displays as 02:05:00.
-            string duration = (endTime - startTime).ToString(@"hh\:mm\:ss");
+            // The hours are the total hours, days included: a run of 1 day 2 h 5 min displays as
+            // 26:05:00.
+            TimeSpan elapsed = endTime - startTime;
+            string duration = $@"{(int)elapsed.TotalHours:00}:{elapsed:mm\:ss}";
             // The subject carries the send time, not startTime.
             string subject = $"[Zenvatro Backup] Başarılı Yedekleme Bildirimi - {DateTime.Now:dd.MM.yyyy HH:mm}";
             

@@ -9,7 +9,6 @@ namespace SOLDANO
 {
     public static class EmailService
     {
-        private const string SmtpHost = "mail.backup-notify.example";
         private const int SmtpPort = 587;
         private const string SenderEmail = "backup@backup-notify.example";
         private const string SenderPassword = "<SMTP_PASSWORD>";

@@ -362,7 +362,7 @@ namespace SOLDANO
                 long bytes = new FileInfo(filePath).Length;
                 string[] suffix = { "B", "KB", "MB", "GB", "TB" };
                 int i = 0;
-                decimal dValue = (decimal)bytes;
+                decimal dValue = bytes;
                 // Math.Round uses banker's rounding, so a unit step happens once the value exceeds
                 // 512 of the current unit. For example, 512 bytes stays "512.0 B", 600 bytes
                 // becomes "0.6 KB", and 1536 bytes becomes "1.5 KB".
